@@ -19,6 +19,13 @@ namespace KNmPlanoWCF
         public static string Folder = ".";
         private SqliteConnection db = Open("knmplano");
 
+        /// <summary>Mono's ServiceHost leaves its sessions open when it closes: this one ends with its host.</summary>
+        public Service()
+        {
+            var session = OperationContext.Current.Channel;
+            OperationContext.Current.Host.Closing += delegate { session.Abort(); };
+        }
+
         private static SqliteConnection Open(string company)
         {
             var connection = new SqliteConnection("Data Source=" + Path.Combine(Folder, company + ".db"));
