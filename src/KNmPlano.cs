@@ -41,9 +41,10 @@ namespace KNmPlanoBD
         #region IAppServer para el MIDAS
 
         /// <summary>
-        /// This method retries once, after a reconnect, on both CommunicationException and
-        /// TimeoutException. If the retry also fails, that exception is thrown from inside a catch
-        /// block, so the sibling catches do not handle it and it reaches the caller unwrapped.
+        /// This method retries once, after a reconnect, on a CommunicationException. If the retry
+        /// also fails, that exception is thrown from inside a catch block, so the sibling catches do
+        /// not handle it and it reaches the caller unwrapped. A timeout is not retried, because the
+        /// server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -70,15 +71,8 @@ namespace KNmPlanoBD
                 return resultado;
 
             }
-            catch (TimeoutException)
-            {
-                this.InicializaServer();
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                    return DBNull.Value;
-                return resultado;
-
-            }
+            catch (TimeoutException e)
+            { throw new COMException(e.GetType().FullName + Message); }
             catch (Exception e)
             {
                 throw new COMException(e.GetType().FullName + e.Message);
@@ -400,9 +394,9 @@ namespace KNmPlanoBD
 
 
         /// <summary>
-        /// This call retries once, after a reconnect, on a communication error or a timeout. A
-        /// second failure on the retry propagates unwrapped, because it is thrown from inside a
-        /// catch block.
+        /// This call retries once, after a reconnect, on a communication error. A second failure on
+        /// the retry propagates unwrapped, because it is thrown from inside a catch block. A timeout
+        /// is not retried, because the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -428,15 +422,8 @@ namespace KNmPlanoBD
                 pDataOUT = dataOut;
                 return response;
             }
-            catch (TimeoutException)
-            {
-
-                this.InicializaServer();
-                object[] datain = (object[])pDataIN;
-                int response = com.EjecutarSQL(datain, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return response;
-            }
+            catch (TimeoutException e)
+            { throw new COMException(e.GetType().FullName + "  " + Message); }
             catch (Exception e)
             { throw new COMException(e.GetType().FullName + "  " + e.Message); }
 

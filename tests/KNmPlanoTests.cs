@@ -1,10 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading.Tasks;
 using KNmPlanoBD;
 using Xunit;
 
@@ -49,6 +51,31 @@ public class KNmPlanoTests : IDisposable
     {
         host.Close();
         host = KNmPlanoWCF.Program.Start(port, "KNmPlanoWCF", folder);
+    }
+
+    private void Login()
+    {
+        knm.Set_Appserver("localhost:" + port, "KNmPlanoWCF");
+        knm.ProgramLogin(new object[] { "admin", "clave" }, out _, out _);
+    }
+
+    /// <summary>Runs call against the server in a process of its own and kills that process while the call runs, then logs in again as the client does after the "ingrese nuevamente" message.</summary>
+    private void AnswerLost(Func<object> call)
+    {
+        host.Close();
+        var info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KNmPlanoWCF.exe") + " " + port + " KNmPlanoWCF " + folder) { UseShellExecute = false, RedirectStandardOutput = true };
+        using (var server = Process.Start(info))
+        {
+            server.StandardOutput.ReadLine();
+            Login();
+            var kill = Task.Delay(300).ContinueWith(started => server.Kill());
+            var lost = Record.Exception(call);
+            kill.Wait();
+            server.WaitForExit();
+            Assert.Contains("ingrese nuevamente", Assert.IsType<COMException>(lost).Message);
+        }
+        host = KNmPlanoWCF.Program.Start(port, "KNmPlanoWCF", folder);
+        Login();
     }
 
     private object[] Sql(params object[] data)
@@ -163,10 +190,15 @@ public class KNmPlanoTests : IDisposable
         Sql("CREATE TABLE t (a)");
         Sql("INSERT INTO t VALUES (1), (2)");
         RestartServer();
-        Assert.Equal(new object[] { 1L, 2L }, Sql("SELECT a FROM t"));
-        RestartServer();
         object parameters = new object[0];
         Assert.Equal("1\n2", Text(knm.AS_GetRecords("t", 0, out _, 0, "", ref parameters, ref owner)));
+        // A change that the server made before its answer was lost is not sent again.
+        Sql("CREATE TABLE n (x)");
+        Sql("INSERT INTO n WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 600) SELECT x FROM c");
+        Sql("CREATE TRIGGER slow AFTER INSERT ON t WHEN NEW.a = 'dos' BEGIN SELECT count(*) FROM n a, n b, n c; END");
+        AnswerLost(() => knm.EjecutarSQL(new object[] { "INSERT INTO t VALUES ('uno'); INSERT INTO t VALUES ('dos')" }, out _, out _));
+        AnswerLost(() => knm.AS_ApplyUpdates("t", Encoding.UTF8.GetBytes("uno\ndos"), 0, out _, ref owner));
+        Assert.Equal(new object[] { 2L }, Sql("SELECT count(*) FROM t WHERE a = 'uno'"));
         RestartServer();
         var lost = Assert.Throws<COMException>(() => knm.Generic(new object[] { "a" }, out _));
         Assert.Contains("ingrese nuevamente", lost.Message);
