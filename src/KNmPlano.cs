@@ -248,9 +248,9 @@ namespace KNmPlanoBD
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException e)
-            { p_data_out = 0; p_txtError = e.Message; return 0; }
+            { p_data_out = 0; p_txtError = e.Message; return 1; }
             catch (TimeoutException e)
-            { p_data_out = 0; p_txtError = e.Message; return 0; }
+            { p_data_out = 0; p_txtError = e.Message; return 1; }
             catch (Exception e)
             { throw new COMException(e.Message); }
         }
@@ -486,9 +486,8 @@ namespace KNmPlanoBD
             // A fresh channel is created first, because a session-required contract cannot be
             // reused once its channel has failed, and the login has to run on the new session.
             this.Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 is treated as rejection, and its error text becomes the
-            // exception. Any other value, including the 0 returned on a transport failure, lets
-            // the caller's retry go ahead.
+            // A login result of 1, a rejection or a transport failure, stops the retry, and its
+            // error text becomes the exception.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);

@@ -96,6 +96,9 @@ public class KNmPlanoTests : IDisposable
         Assert.Equal(new object[] { "admin" }, (object[])loginData);
         Assert.Equal(1, knm.ProgramLogin(new object[] { "admin", "" }, out _, out string error));
         Assert.NotEmpty(error);
+        RestartServer();
+        Assert.Equal(1, knm.ProgramLogin(new object[] { "admin", "clave" }, out _, out error));
+        Assert.NotEmpty(error);
     }
 
     [Fact]
