@@ -485,6 +485,8 @@ namespace KNmPlanoBD
         {
             // A fresh channel is created first, because a session-required contract cannot be
             // reused once its channel has failed, and the login has to run on the new session.
+            // The failed channel is aborted, so that neither it nor its server session is left open.
+            ((System.ServiceModel.IClientChannel)com).Abort();
             this.Set_Appserver(g_valueA, g_valueB);
             // A login result of 1, a rejection or a transport failure, stops the retry, and its
             // error text becomes the exception.
