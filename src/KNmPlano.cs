@@ -1,7 +1,6 @@
 using System;
 using KactusDiscovery;
 using System.ServiceModel;
-using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using Midas;
 namespace KNmPlanoBD
@@ -94,9 +93,7 @@ namespace KNmPlanoBD
             if (Params is System.DBNull)
                 Params = "";
 
-            // The DBNull test cannot be true at this point, because that case was already replaced
-            // by "" above.
-            if ((Params is object[]) && !(Params is System.DBNull))
+            if (Params is object[])
                 dto = (object[])Params;
             else
             {
