@@ -355,8 +355,7 @@ namespace KNmPlanoBD
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int response = com.GenerarRMT(DataIN);
-                return response;
+                return com.GenerarRMT(DataIN);
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException e)
