@@ -328,10 +328,10 @@ namespace KNmPlanoBD
 
             try
             {
-                object[] arrRutaDBF = (object[])pArrPrograma;
+                object[] arrPrograma = (object[])pArrPrograma;
                 object[] pData;
 
-                com.BuscarPathProgramaArreglo(arrRutaDBF, pStParams, pStTipUsua, pStCodUsua, out pData);
+                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
                 pDataOUT = pData;
             }
             catch (FaultException e) { throw new COMException(e.Message); }
