@@ -17,7 +17,7 @@ namespace KNmPlanoBD
     [ClassInterface(ClassInterfaceType.AutoDual)]
     public class KNmPlano : KNmPlanoBD.IKNmPlano, IAppServer, IDisposable
     {
-        #region Variabel(es) generale(s)
+        #region Variable(s) general(es)
         /// <summary>
         /// This user-facing text replaces the exception text on timeouts and on the calls that do
         /// not retry, so the client shows a "log in again" prompt instead of a transport error.
@@ -226,7 +226,7 @@ namespace KNmPlanoBD
         #endregion
 
 
-        #region IkNmPlano Miembros
+        #region IKNmPlano Miembros
 
         /// <summary>
         /// The raw input is stored before the call so that InicializaServer can replay this same
